@@ -47,7 +47,7 @@ namespace FontConversion.Tests
         }
 
         /// <summary>
-        /// The top left corner of every pixel that is not the back colour.
+        /// The top left corner of the box around every pixel that is not the back colour.
         /// </summary>
         private static Point InkOrigin(Bitmap bmp)
         {
@@ -65,6 +65,14 @@ namespace FontConversion.Tests
             }
             Assert.NotEqual(int.MaxValue, minX);
             return new Point(minX, minY);
+        }
+
+        private static Point InkOrigin(FontInfo info)
+        {
+            using (Bitmap bmp = info.Convert(Text))
+            {
+                return InkOrigin(bmp);
+            }
         }
 
         [Fact]
@@ -99,11 +107,7 @@ namespace FontConversion.Tests
             FontInfo info = Colored();
             Size text = info.MeasureText(Text);
             info.ImageSize = new Size(text.Width + 20, text.Height + 12);
-            Point topLeft;
-            using (Bitmap reference = info.Convert(Text))
-            {
-                topLeft = InkOrigin(reference);
-            }
+            Point topLeft = InkOrigin(info);
 
             info.ContentAlignment = alignment;
             using (Bitmap bmp = info.Convert(Text))
@@ -118,19 +122,12 @@ namespace FontConversion.Tests
         {
             FontInfo info = Colored();
             Size text = info.MeasureText(Text);
-            Point topLeft;
-            using (Bitmap reference = info.Convert(Text))
-            {
-                topLeft = InkOrigin(reference);
-            }
+            Point topLeft = InkOrigin(info);
 
             // 21 spare pixels give 10.5, and 3 missing give -1.5: truncated to 10 and -1.
             info.ImageSize = new Size(text.Width + 21, text.Height - 3);
             info.ContentAlignment = ContentAlignment.MiddleCenter;
-            using (Bitmap bmp = info.Convert(Text))
-            {
-                Assert.Equal(new Point(topLeft.X + 10, topLeft.Y - 1), InkOrigin(bmp));
-            }
+            Assert.Equal(new Point(topLeft.X + 10, topLeft.Y - 1), InkOrigin(info));
         }
 
         [Fact]
@@ -141,10 +138,9 @@ namespace FontConversion.Tests
             info.ContentAlignment = ContentAlignment.BottomRight;
 
             using (Bitmap bmp = info.Convert(Text))
-            using (Bitmap plain = Colored().Convert(Text))
             {
                 Assert.Equal(info.MeasureText(Text), bmp.Size);
-                Assert.Equal(InkOrigin(plain), InkOrigin(bmp));
+                Assert.Equal(InkOrigin(Colored()), InkOrigin(bmp));
             }
         }
 
