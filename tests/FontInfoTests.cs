@@ -157,16 +157,16 @@ namespace FontConversion.Tests
         }
 
         [Theory]
-        [InlineData("a.bmp", "a.bmp")]
-        [InlineData("a.GIF", "a.GIF")]
-        [InlineData("a.jpg", "a.jpg")]
-        [InlineData("a.Jpeg", "a.Jpeg")]
-        [InlineData("a.PNG", "a.PNG")]
-        [InlineData("a.tif", "a.tif")]
-        [InlineData("a.TIFF", "a.TIFF")]
-        [InlineData("a.txt", "a.txt.png")]
-        [InlineData("a", "a.png")]
-        public void Save_PicksFormatByExtension(string name, string written)
+        [InlineData("a.bmp", "a.bmp", "Bmp")]
+        [InlineData("a.GIF", "a.GIF", "Gif")]
+        [InlineData("a.jpg", "a.jpg", "Jpeg")]
+        [InlineData("a.Jpeg", "a.Jpeg", "Jpeg")]
+        [InlineData("a.PNG", "a.PNG", "Png")]
+        [InlineData("a.tif", "a.tif", "Tiff")]
+        [InlineData("a.TIFF", "a.TIFF", "Tiff")]
+        [InlineData("a.txt", "a.txt.png", "Png")]
+        [InlineData("a", "a.png", "Png")]
+        public void Save_PicksFormatByExtension(string name, string written, string format)
         {
             SavingFontInfo info = new SavingFontInfo();
             using (Bitmap bmp = info.Convert(Text))
@@ -174,12 +174,7 @@ namespace FontConversion.Tests
                 info.SaveAs(bmp, Path.Combine(dir, name));
             }
 
-            string ext = Path.GetExtension(written).ToLower();
-            ImageFormat expected = ext == ".bmp" ? ImageFormat.Bmp
-                                 : ext == ".gif" ? ImageFormat.Gif
-                                 : ext.StartsWith(".jp") ? ImageFormat.Jpeg
-                                 : ext.StartsWith(".tif") ? ImageFormat.Tiff
-                                 : ImageFormat.Png;
+            ImageFormat expected = (ImageFormat)typeof(ImageFormat).GetProperty(format).GetValue(null);
             using (Image image = Image.FromFile(Path.Combine(dir, written)))
             {
                 Assert.Equal(expected.Guid, image.RawFormat.Guid);
