@@ -116,6 +116,7 @@ namespace FontConversion
             set
             {
                 backColor = value;
+                backBrush?.Dispose();
                 backBrush = new SolidBrush(value);
             }
         }
@@ -133,6 +134,7 @@ namespace FontConversion
             set
             {
                 foreColor = value;
+                foreBrush?.Dispose();
                 foreBrush = new SolidBrush(value);
             }
         }
@@ -436,6 +438,8 @@ namespace FontConversion
             // icon header.
             fs.WriteByte((byte)len);           // dwBytesInRes
             fs.WriteByte((byte)(len >> 8));    // dwBytesInRes
+            fs.WriteByte((byte)(len >> 16));   // dwBytesInRes
+            fs.WriteByte((byte)(len >> 24));   // dwBytesInRes
 
             fs.Close();
         }
@@ -471,8 +475,7 @@ namespace FontConversion
             Size measurements;
 
             // The 1x1 bitmap only provides a Graphics to measure with; its pixels are never used.
-            Bitmap bmp = new Bitmap(1, 1);
-
+            using (Bitmap bmp = new Bitmap(1, 1))
             using (Graphics grp = Graphics.FromImage(bmp))
             {
                 grp.TextRenderingHint = textRenderingHint;
