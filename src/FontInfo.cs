@@ -31,8 +31,8 @@ namespace FontConversion
         {
             this.Font = DEFAULT_FONT;
 
-            this.BackColor = System.Drawing.SystemColors.Window;
-            this.ForeColor = System.Drawing.SystemColors.WindowText;
+            this.BackColor = SystemColors.Window;
+            this.ForeColor = SystemColors.WindowText;
         }
 
         private Font font;
