@@ -313,7 +313,7 @@ namespace FontConversion
             }
             using (Graphics grp = Graphics.FromImage(bmp))
             {
-                // Apply font and background.
+                // Fill the background.
                 grp.FillRectangle(backBrush,
                                   new Rectangle(new Point(0, 0),
                                                 bmp.Size));
